@@ -79,7 +79,7 @@ namespace LB_Addins_Updater_Application
                 FileInfo[] Files1 = dirInfo.GetFiles();
                 for (int i = 0; i < files.Length; i++)
                 {
-                    File.Copy(files[i], DestinationPath + "\\" + Files1[i], true);
+                    File.Copy(files[i], DestinationPath + "\\" + Files1[i].Name, true);
                 }
                 s.Append("GetAllFilesForDelete " + Environment.NewLine);
             }
@@ -181,6 +181,7 @@ namespace LB_Addins_Updater_Application
             if (!m_oWorker.IsBusy)
             {
                 metroLabel4.Text = "Completed";
+                Application.DoEvents();
                 Thread.Sleep(2000);
                 this.Close();
                 Application.Exit();
