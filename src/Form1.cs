@@ -117,8 +117,8 @@ namespace LB_Addins_Updater_Application
 
                 Stream instream = null;
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(this.IgnoreCertificateErrorHandler);
-                serviceAddins.ClientCredentials.UserName.UserName = "UPDATE_SERVICE_USER";
-                serviceAddins.ClientCredentials.UserName.Password = "UPDATE_SERVICE_PASSWORD";
+                serviceAddins.ClientCredentials.UserName.UserName = ConfigurationManager.AppSettings["UpdateServiceUserName"];
+                serviceAddins.ClientCredentials.UserName.Password = ConfigurationManager.AppSettings["UpdateServicePassword"];
                 instream = serviceAddins.StartDownLoading();
                 s.Append("StartDownLoading " + Environment.NewLine);
                  if (!Directory.Exists(source))

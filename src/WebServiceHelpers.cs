@@ -135,8 +135,8 @@ namespace LB_Addins_Updater_Application
               
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(IgnoreCertificateErrorHandler);
 
-                proxy.ClientCredentials.UserName.UserName = Convert.ToString("GalleVikUpdate");
-                proxy.ClientCredentials.UserName.Password = Convert.ToString("YOUR_SERVICE_PASSWORD");
+                proxy.ClientCredentials.UserName.UserName = Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["GalleVikCDWSUserName"]);
+                proxy.ClientCredentials.UserName.Password = Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["GalleVikCDWSPassword"]);
 
                 foreach (dynamic op in proxy.Endpoint.Contract.Operations)
                 {
