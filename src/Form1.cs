@@ -86,6 +86,7 @@ namespace LB_Addins_Updater_Application
             catch (Exception ex)
             {
                 errorMsg = ex.Message.ToString();
+                throw;
             }
         }
         #region download
@@ -106,6 +107,7 @@ namespace LB_Addins_Updater_Application
                 {
                     MessageBox.Show(x86 + "  Path does not exist", "Aborted", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     this.Close();
+                    return;
                 }
 
                 if (!Directory.Exists(x64))
@@ -113,6 +115,7 @@ namespace LB_Addins_Updater_Application
                     Directory.CreateDirectory(x64);
                     MessageBox.Show(x64 + "  Path does not exist", "Aborted", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     this.Close();
+                    return;
                 }
 
                 Stream instream = null;
@@ -168,7 +171,10 @@ namespace LB_Addins_Updater_Application
                 if (serviceAddins.State == CommunicationState.Opened ||serviceAddins.State == CommunicationState.Faulted)
                 {
                     s.Append("serviceAddins close " + Environment.NewLine);
-                    serviceAddins.Close();
+                    if (serviceAddins.State == CommunicationState.Faulted)
+                        serviceAddins.Abort();
+                    else
+                        serviceAddins.Close();
                     File.AppendAllText(ServerMapPathx86 + "Log.txt", s.ToString());
                 }
             }
@@ -178,7 +184,7 @@ namespace LB_Addins_Updater_Application
 
         public void m_oWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (!m_oWorker.IsBusy)
+            if (!e.Cancelled && e.Error == null)
             {
                 metroLabel4.Text = "Completed";
                 Application.DoEvents();
