@@ -85,7 +85,7 @@ namespace LB_Addins_Updater_Application
             }
             catch (Exception ex)
             {
-                errorMsg = ex.Message.ToString();
+                errorMsg = ex.Message;
                 throw;
             }
         }

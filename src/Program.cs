@@ -13,8 +13,7 @@ namespace LB_Addins_Updater_Application
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Form1 Dloader = new Form1();
-            Application.Run(Dloader);
+            Application.Run(new Form1());
         }
     }
 }
