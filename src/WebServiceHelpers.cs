@@ -45,15 +45,7 @@ namespace LB_Addins_Updater_Application
 
         public static System.ServiceModel.EndpointAddress GetEndpointAddress(string ServiceURL, string ServiceName)
         {
-            EndpointAddress endpointAddress = null;
-
-            if (endpointAddress == null)
-            {
-                endpointAddress = new System.ServiceModel.EndpointAddress(ServiceURL + ServiceName + ".svc");
-            }
-
-
-            return endpointAddress;
+            return new System.ServiceModel.EndpointAddress(ServiceURL + ServiceName + ".svc");
         }
         
         object GetExistingProxy(string serviceName)
@@ -105,8 +97,8 @@ namespace LB_Addins_Updater_Application
                 dynamic proxy = null;
 
                 WSHttpBinding binding = new WSHttpBinding();
-                binding.MaxBufferPoolSize = 2147483647;
-                binding.MaxReceivedMessageSize = 2147483647;
+                binding.MaxBufferPoolSize = int.MaxValue;
+                binding.MaxReceivedMessageSize = int.MaxValue;
                 binding.ReceiveTimeout = new TimeSpan(1, 0, 0);
                 binding.SendTimeout = new TimeSpan(1, 0, 0);
                 binding.Security.Mode = SecurityMode.TransportWithMessageCredential;
