@@ -32,7 +32,7 @@ namespace LB_Addins_Updater_Application
         #endregion
 
         #region addinservice
-        private StringBuilder s = new StringBuilder();
+        private StringBuilder log = new StringBuilder();
         GalleVikAddinsClient serviceAddins = new GalleVikAddinsClient();
         #endregion
 
@@ -76,12 +76,12 @@ namespace LB_Addins_Updater_Application
             {
                 string[] files = Directory.GetFiles(SourcePath);
                 DirectoryInfo dirInfo = new DirectoryInfo(SourcePath);
-                FileInfo[] Files1 = dirInfo.GetFiles();
+                FileInfo[] fileInfos = dirInfo.GetFiles();
                 for (int i = 0; i < files.Length; i++)
                 {
-                    File.Copy(files[i], DestinationPath + "\\" + Files1[i].Name, true);
+                    File.Copy(files[i], DestinationPath + "\\" + fileInfos[i].Name, true);
                 }
-                s.Append("GetAllFilesForDelete " + Environment.NewLine);
+                log.Append("GetAllFilesForDelete " + Environment.NewLine);
             }
             catch (Exception ex)
             {
@@ -92,7 +92,7 @@ namespace LB_Addins_Updater_Application
         #region download
         public void DoUpdateFiles()
         {
-            s.Append("DoUpdateFiles " + Environment.NewLine);
+            log.Append("DoUpdateFiles " + Environment.NewLine);
             try
             {
                  if (Directory.Exists(ServerMapPathx86))
@@ -123,7 +123,7 @@ namespace LB_Addins_Updater_Application
                 serviceAddins.ClientCredentials.UserName.UserName = ConfigurationManager.AppSettings["UpdateServiceUserName"];
                 serviceAddins.ClientCredentials.UserName.Password = ConfigurationManager.AppSettings["UpdateServicePassword"];
                 instream = serviceAddins.StartDownLoading();
-                s.Append("StartDownLoading " + Environment.NewLine);
+                log.Append("StartDownLoading " + Environment.NewLine);
                  if (!Directory.Exists(source))
                 {
                     Directory.CreateDirectory(source);
@@ -135,7 +135,7 @@ namespace LB_Addins_Updater_Application
                 string filepath = source + "\\Extract.zip";
                 FileStream localFile = new FileStream(filepath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 ReadWriteStream(instream, localFile);
-                s.Append("ReadWriteStream " + Environment.NewLine);
+                log.Append("ReadWriteStream " + Environment.NewLine);
                 if (Environment.Is64BitOperatingSystem)
                 {
                     using (ZipFile zipFile = ZipFile.Read(source + "\\Extract.zip"))
@@ -145,7 +145,7 @@ namespace LB_Addins_Updater_Application
                         GetAllFilesForDelete(ServerMapPathx86, x86);
                         GetAllFilesForDelete(ServerMapPathx64, x64);
                     }
-                    s.Append("zip1 " + Environment.NewLine);
+                    log.Append("zip1 " + Environment.NewLine);
                 }
                 else
                 {
@@ -170,12 +170,12 @@ namespace LB_Addins_Updater_Application
             {
                 if (serviceAddins.State == CommunicationState.Opened ||serviceAddins.State == CommunicationState.Faulted)
                 {
-                    s.Append("serviceAddins close " + Environment.NewLine);
+                    log.Append("serviceAddins close " + Environment.NewLine);
                     if (serviceAddins.State == CommunicationState.Faulted)
                         serviceAddins.Abort();
                     else
                         serviceAddins.Close();
-                    File.AppendAllText(ServerMapPathx86 + "Log.txt", s.ToString());
+                    File.AppendAllText(ServerMapPathx86 + "Log.txt", log.ToString());
                 }
             }
         }
@@ -194,7 +194,7 @@ namespace LB_Addins_Updater_Application
             }
             else
             {
-                s.Append("Cancelling " + Environment.NewLine);
+                log.Append("Cancelling " + Environment.NewLine);
                 m_oWorker.CancelAsync();
                 metroLabel4.Text = errorMsg;
                 this.Close();
